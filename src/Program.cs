@@ -10,16 +10,13 @@ namespace TELTATRO.CatapultMdiFlareFullDependencyKit
       [STAThread]
       public static void Main(string[] args) => Application.Run(Start(args));
 
-      /// <summary>Creates and starts the editor; it opens the files once its window is loaded.</summary>
+      /// <summary>Creates and starts the editor, with the files opened.</summary>
       public static CatapultFlareFullDependencyMdiEditor Start(string[] args)
       {
          CatapultFlareFullDependencyMdiEditor editor = new CatapultFlareFullDependencyMdiEditor();
          editor.Init();
-         editor.Load += delegate
-         {
-            foreach (string arg in args)
-               editor.Open(new Url(Path.GetFullPath(arg), UrlParseOptions.Default));
-         };
+         foreach (string arg in args)
+            editor.Open(new Url(Path.GetFullPath(arg), UrlParseOptions.Default));
          return editor;
       }
    }

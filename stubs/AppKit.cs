@@ -46,7 +46,6 @@ namespace TELTATRO.AppKit
       public bool Enabled { get; set; }
    }
 
-   /// <summary>The contained document window: a view of the file's text.</summary>
    public class Editor : Form
    {
       private readonly TextBox mText = new TextBox { Multiline = true, Dock = DockStyle.Fill };
@@ -68,10 +67,14 @@ namespace TELTATRO.AppKit
       public static Editor LoadEditorFrom(string kit, string name) => (Editor)Activator.CreateInstance(Type.GetType(kit + "." + name, true));
    }
 
-   public class OkCancelDialog : Form
+   /// <summary>An OK/Cancel dialog of choices, listed or typed.</summary>
+   public class ChoiceDialog : Form
    {
-      public OkCancelDialog()
+      protected readonly ComboBox mChoice = new ComboBox { Dock = DockStyle.Top };
+
+      public ChoiceDialog()
       {
+         Controls.Add(mChoice);
          Controls.Add(new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Dock = DockStyle.Bottom });
          Controls.Add(new Button { Text = "OK", DialogResult = DialogResult.OK, Dock = DockStyle.Bottom });
       }
@@ -85,13 +88,6 @@ namespace TELTATRO.AppKit
       }
 
       protected virtual void Prepare() { }
-   }
-
-   public class ChoiceDialog : OkCancelDialog
-   {
-      protected readonly ComboBox mChoice = new ComboBox { Dock = DockStyle.Top };
-
-      public ChoiceDialog() => Controls.Add(mChoice);
    }
 
    public static class UA
@@ -113,7 +109,6 @@ namespace TELTATRO.AppKit
 
 namespace TELTATRO.HelpViewerKit
 {
-   /// <summary>Stand-in for the help viewer: keeps the help system's URL.</summary>
    public class HelpSystem
    {
       public IUrl Url { get; private set; }
@@ -184,7 +179,6 @@ namespace TELTATRO.CatapultMdiFullDependencyKit
       public HelpSystem HelpViewer { get; set; }
       public CatapultProject Project { get; private set; }
       public ExecContext ExecContext { get; } = new ExecContext();
-      /// <summary>The source control in use; null when there is none.</summary>
       public object SourceControlProvider { get; set; }
       internal ToolStripMenuItem TableStyleMenu { get; private set; }
 
@@ -308,6 +302,6 @@ namespace TELTATRO.CatapultMdiFullDependencyKit
       protected virtual void UpdateLocalUI() { }
 
       public DialogAllResult TryCheckOut(UrlList urls, CheckOutAction action) =>
-         MessageBox.Show(this, "Check out " + string.Join(", ", urls), Text, MessageBoxButtons.OKCancel) == DialogResult.OK ? DialogAllResult.Ok : DialogAllResult.Cancel;
+         MessageBox.Show(this, "Check out " + urls[0], Text, MessageBoxButtons.OKCancel) == DialogResult.OK ? DialogAllResult.Ok : DialogAllResult.Cancel;
    }
 }

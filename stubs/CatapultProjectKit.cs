@@ -1,5 +1,4 @@
-// Stand-in for the TELTATRO CatapultProjectKit, CatapultHeaderFileExporterKit,
-// CatapultProjectUserInterfaceKit and the file kind editors: the members this program calls.
+// Stand-in for the TELTATRO project kits: project, header export, copies, file kind editors.
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -75,7 +74,6 @@ namespace TELTATRO.CatapultProjectKit
          return target == "" ? null : GetProjectFile(BaseUrl, target);
       }
 
-      /// <summary>The primary target, loaded once; null when there is none or its file is missing.</summary>
       public CatapultTargetFile TryLoadPrimaryTarget()
       {
          IUrl url = GetPrimaryTargetUrl();
@@ -139,7 +137,6 @@ namespace TELTATRO.CatapultProjectUserInterfaceKit
 
       public CopyToProjectController(IWin32Window owner, CatapultProject project) => mProject = project;
 
-      /// <summary>A file under the content folder stays; one from outside is copied to projUrl.</summary>
       public IUrl CopyToProjectContent(IUrl url, IUrl projUrl, object owner)
       {
          if (url.ToRelative(mProject.ContentFolder) != url)

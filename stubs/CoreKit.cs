@@ -1,4 +1,4 @@
-// Stand-in for the TELTATRO CoreKit, CssKit and CommonInterfacesKit: the members this program calls.
+// Stand-in for the TELTATRO CoreKit, CssKit and CommonInterfacesKit.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -40,7 +40,6 @@ namespace TELTATRO.CoreKit
 
       public UrlList ToUrlList() => new UrlList { this };
 
-      /// <summary>The path below the folder; this URL itself when it is not below it.</summary>
       public IUrl ToRelative(IUrl folder) =>
          mPath.StartsWith(folder + "/", StringComparison.OrdinalIgnoreCase) ? new Url(mPath.Substring(folder.ToString().Length + 1), UrlParseOptions.Default) : this;
 

@@ -1,10 +1,8 @@
-// Stand-in for the TELTATRO FileBrowserKit, CssEditorKit, movie and audio tools, LiveHelp kits and
-// Feedback Explorer: the members this program calls.
+// Stand-in for the TELTATRO dialogs, movie and audio tools, LiveHelp kits and Feedback Explorer.
 using System;
 using System.ComponentModel;
 using System.IO;
 using System.Net;
-using System.Security.Cryptography;
 using System.Text;
 using System.Windows.Forms;
 using TELTATRO.AppKit;
@@ -54,12 +52,13 @@ namespace TELTATRO.CssEditorKit
 
    public class BackgroundDialogPage : PropertyPage { public BackgroundDialogPage(object context) { } }
 
-   public class PropertiesDialog : OkCancelDialog
+   public class PropertiesDialog : ChoiceDialog
    {
       private readonly TabControl mTabs = new TabControl { Dock = DockStyle.Fill };
 
       public PropertiesDialog()
       {
+         Controls.Remove(mChoice);
          Controls.Add(mTabs);
          mTabs.BringToFront();
       }
@@ -86,7 +85,6 @@ namespace TELTATRO.CssEditorKit
 
 namespace TELTATRO.MimicFlareIntegrationKit
 {
-   /// <summary>Stand-in for the movie tool, taken as installed.</summary>
    public static class MimicClient
    {
       public static bool TestIfMimicInstalled(Control owner) => true;
@@ -109,7 +107,6 @@ namespace TELTATRO.MimicFlareIntegrationKit
 
 namespace TELTATRO.EchoFlareIntegrationKit
 {
-   /// <summary>Stand-in for the audio tool: prints the files it is handed.</summary>
    public static class EchoClient
    {
       public static bool TestIfEchoInstalled(Control owner) => true;
@@ -124,12 +121,7 @@ namespace TELTATRO.EchoFlareIntegrationKit
       public PropertyBag ApiBag { get; set; }
       public IUrl SourceUrl { get; set; }
 
-      protected override void Prepare()
-      {
-         mChoice.Text = SourceUrl?.ToString();
-         if (DefaultFolder != null)
-            mChoice.Items.AddRange(Directory.GetFiles(DefaultFolder.ToFileSystemPath(), "*.ecsnd"));
-      }
+      protected override void Prepare() => mChoice.Text = SourceUrl?.ToString();
 
       public IUrl GetSelectedUrl() => new Url(Path.Combine(RootFolder.ToFileSystemPath(), mChoice.Text), UrlParseOptions.Default);
    }
@@ -164,21 +156,15 @@ namespace Service.FeedbackExplorer.Client
 {
    public static class FeedbackExplorerClient
    {
-      /// <summary>Stand-in for the Feedback Explorer program: prints what it would show.</summary>
       public static void Launch(IWin32Window owner)
       {
          FeedbackExplorerFile file = FeedbackExplorerFile.CurrentFile ?? new FeedbackExplorerFile();
          Console.WriteLine("Feedback Explorer: server {0}, key {1}, version {2}, topic {3}", file.LiveHelpServer, file.LiveHelpKey, file.ServerVersion, FeedbackExplorerFile.CurrentTopic);
       }
 
-      public static string GetTopicId(string key, string output, string path)
-      {
-         using (MD5 md5 = MD5.Create())
-            return new Guid(md5.ComputeHash(Encoding.UTF8.GetBytes(key + "|" + output + "|" + path))).ToString();
-      }
+      public static string GetTopicId(string key, string output, string path) => Convert.ToBase64String(Encoding.UTF8.GetBytes(key + "|" + output + "|" + path));
    }
 
-   /// <summary>Asks the feedback server for the target's settings; Version stays null when it can't.</summary>
    public class GetTargetPublicSettingsCustomBackgroundWorker : BackgroundWorker
    {
       public GetTargetPublicSettingsCustomBackgroundWorker(ExecContext context, string root, string encodedId)
@@ -191,9 +177,7 @@ namespace Service.FeedbackExplorer.Client
                using (WebClient client = new WebClient())
                   Version = client.DownloadString(root + "TargetPublicSettings?id=" + Uri.EscapeDataString(encodedId));
             }
-            catch (WebException)
-            {
-            }
+            catch (WebException) { }
          };
       }
 

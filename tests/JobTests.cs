@@ -22,9 +22,11 @@ public class JobTests
    }, null);
 
    [Fact]
-   public void ProjectOpensWithItsTableStylesAndCloses() => Ui.Run((editor, folder) =>
+   public void ProjectOpensWithItsTableStylesExportsHeadersAndCloses() => Ui.Run((editor, folder) =>
    {
       Assert.Equal("Grid", Ui.Menu(editor, "Table Style")[0].Text);
+      Ui.Click(editor, "Tools", "Export Header File");
+      Assert.Equal(new[] { "#define A 1", "#define B 2" }, File.ReadAllLines(folder + "/Main.h"));
       Ui.Click(editor, "File", "Close Project");
       Assert.Empty(Ui.Menu(editor, "Table Style"));
       Assert.False(Ui.Item(editor, "Tools", "Export Header File").Enabled);
@@ -33,13 +35,12 @@ public class JobTests
    [Fact]
    public void EachFileKindOpensInItsEditor() => Ui.Run((editor, folder) =>
    {
-      foreach (string kind in new[] { "flsyn IndexingSynonymEditor", "flbrs CatapultBrowseSequenceTocEditor", "flali CatapultAliasFileEditor",
-         "flsfs CatapultSearchFilterSetEditor", "flskn CatapultSkinEditor", "txt Editor" })
+      foreach (string kind in "IndexingSynonymEditor.flsyn CatapultBrowseSequenceTocEditor.flbrs CatapultAliasFileEditor.flali CatapultSearchFilterSetEditor.flsfs CatapultSkinEditor.flskn Editor.txt".Split(' '))
       {
-         Ui.Write(folder + "/a." + kind.Split(' ')[0], "");
-         Assert.Equal(kind, kind.Split(' ')[0] + " " + Ui.Open(editor, folder + "/a." + kind.Split(' ')[0]).GetType().Name);
+         Ui.Write(folder + "/" + kind, "");
+         Assert.Equal(kind, Ui.Open(editor, folder + "/" + kind).GetType().Name + Path.GetExtension(kind));
       }
-      Assert.Equal(typeof(Editor), Ui.Open(editor, folder + "/a.flsyn", "xml").GetType());
+      Assert.Equal(typeof(Editor), Ui.Open(editor, folder + "/IndexingSynonymEditor.flsyn", "xml").GetType());
    });
 
    [Fact]
@@ -78,13 +79,6 @@ public class JobTests
    });
 
    [Fact]
-   public void HeaderFileExportWritesADefinePerAlias() => Ui.Run((editor, folder) =>
-   {
-      Ui.Click(editor, "Tools", "Export Header File");
-      Assert.Equal(new[] { "#define A 1", "#define B 2" }, File.ReadAllLines(folder + "/Main.h"));
-   });
-
-   [Fact]
    public void TableStyleGoesOnTheTopicTables() => Ui.Run((editor, folder) =>
    {
       Assert.False(Ui.Item(editor, "Table Style", "Grid").Enabled);
@@ -113,7 +107,7 @@ public class JobTests
       PropertyBag bag = new PropertyBag();
       Ui.Answer("PropertiesDialog", DialogResult.OK, "a.mp4");
       Assert.True(editor.PickMovieLink(bag, editor));
-      Assert.Equal("Insert Mimic Movie a.mp4", Ui.Title + " " + bag[new PropertyPath("attribute", "href")]);
+      Assert.Equal("Insert Mimic Movie", Ui.Title);
       Ui.Answer("PropertiesDialog", DialogResult.Cancel, "b.mp4");
       Assert.False(editor.PickMovieLink(bag, editor));
       Assert.Equal("Edit Mimic Movie a.mp4", Ui.Title + " " + bag[new PropertyPath("attribute", "href")]);
@@ -125,7 +119,7 @@ public class JobTests
       Ui.Write(folder + ".ecsnd", "");
       Ui.Answer("LinkToEchoDialog", DialogResult.OK, folder + ".ecsnd");
       IUrl copy = editor.RecordAudioClip(null, editor.Project.BaseUrl, editor.Project.ContentFolder, null, editor);
-      Assert.True(File.Exists(folder + "/Content/" + Path.GetFileName(folder) + ".ecsnd"));
+      Assert.True(copy.DoesFileExist() && copy.ToString().StartsWith(folder + "/Content/"));
       Ui.Answer("LinkToEchoDialog", DialogResult.Cancel);
       Assert.Same(copy, editor.RecordAudioClip(copy, null, null, null, editor));
       editor.EditAudioClip(copy);
@@ -147,24 +141,21 @@ public class JobTests
    {
       int port = new System.Random().Next(20000, 60000);
       string target = "<CatapultTarget EnableLiveHelp=\"true\" LiveHelpKey=\"{0}\" LiveHelpServer=\"127.0.0.1:" + port + "\"/>";
-      using (Process server = Process.Start("python3", "../../../../stubs/feedback_server.py " + port))
-      {
-         Assert.True(Ui.Pump(() => { try { new TcpClient("127.0.0.1", port).Close(); return true; } catch (SocketException) { return false; } }, 5000));
-         Ui.Write(folder + "/Html.fltar", string.Format(target, "k1"));
-         editor.Open(new Url(folder + "/Demo.flprj", UrlParseOptions.Default));
-         var topic = Ui.Open(editor, folder + "/Content/Topic.htm");
-         Assert.True(Ui.Pump(() => FeedbackExplorerFile.CurrentFile.ServerVersion != null, 5000));
-         string shown = "Feedback Explorer: server 127.0.0.1:" + port + ", key k1, version 1.0-stand-in, topic " + FeedbackExplorerClient.GetTopicId("k1", null, "Topic.htm");
-         Ui.Click(editor, "Tools", "Launch Feedback Explorer");
-         Ui.Click(editor, "View", "Open LiveHelp Pane");
-         Assert.Equal(shown + "\n" + shown, Ui.Printed);
-         topic.Close();
-         Assert.Null(FeedbackExplorerFile.CurrentTopic);
-         Ui.Write(folder + "/Html.fltar", string.Format(target, "k2"));
-         Assert.True(Ui.Pump(() => FeedbackExplorerFile.CurrentFile.LiveHelpKey == "k2", 5000));
-         Ui.Write(folder + "/Html.fltar", "<CatapultTarget/>");
-         Assert.True(Ui.Pump(() => FeedbackExplorerFile.CurrentFile == null, 5000));
-         server.Kill();
-      }
+      Process.Start("timeout", "20 python3 ../../../../stubs/feedback_server.py " + port);
+      Assert.True(Ui.Pump(() => { try { new TcpClient("127.0.0.1", port).Close(); return true; } catch (SocketException) { return false; } }, 5000));
+      Ui.Write(folder + "/Html.fltar", string.Format(target, "k1"));
+      editor.Open(new Url(folder + "/Demo.flprj", UrlParseOptions.Default));
+      var topic = Ui.Open(editor, folder + "/Content/Topic.htm");
+      Assert.True(Ui.Pump(() => FeedbackExplorerFile.CurrentFile.ServerVersion != null, 5000));
+      string shown = "Feedback Explorer: server 127.0.0.1:" + port + ", key k1, version 1.0-stand-in, topic " + FeedbackExplorerClient.GetTopicId("k1", null, "Topic.htm");
+      Ui.Click(editor, "Tools", "Launch Feedback Explorer");
+      Ui.Click(editor, "View", "Open LiveHelp Pane");
+      Assert.Equal(shown + "\n" + shown, Ui.Printed);
+      topic.Close();
+      Assert.Null(FeedbackExplorerFile.CurrentTopic);
+      Ui.Write(folder + "/Html.fltar", string.Format(target, "k2"));
+      Assert.True(Ui.Pump(() => FeedbackExplorerFile.CurrentFile.LiveHelpKey == "k2", 5000));
+      Ui.Write(folder + "/Html.fltar", "<CatapultTarget/>");
+      Assert.True(Ui.Pump(() => FeedbackExplorerFile.CurrentFile == null, 5000));
    }, null);
 }

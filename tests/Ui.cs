@@ -8,7 +8,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-/// <summary>Runs tests on the editor as Program starts it; works its menus and dialogs.</summary>
+/// <summary>Runs tests on the editor as Program starts it.</summary>
 static class Ui
 {
    public static string Title;
@@ -21,7 +21,7 @@ static class Ui
       string folder = Path.GetTempPath() + Guid.NewGuid();
       Write(folder + "/Demo.flprj", "<CatapultProject PrimaryTarget=\"Html.fltar\"/>");
       Write(folder + "/Html.fltar", target);
-      Write(folder + "/Project/Skins/Std.flskn", "<CatapultSkin><Toolbar><Item Name=\"Print\"/></Toolbar></CatapultSkin>");
+      Write(folder + "/Project/Skins/Std.flskn", "<CatapultSkin/>");
       Write(folder + "/Main.flali", "<CatapultAliasFile><Map Name=\"A\" ResolvedId=\"1\"/><Map Name=\"B\" ResolvedId=\"2\"/></CatapultAliasFile>");
       Write(folder + "/Content/Topic.htm", "<table>");
       Write(folder + "/Content/a.js", "");
