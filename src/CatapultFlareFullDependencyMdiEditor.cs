@@ -411,10 +411,10 @@ namespace TELTATRO.CatapultMdiFlareFullDependencyKit
             worker.RunWorkerCompleted += (d, e) =>
                                             {
                                                // A target file that has been unloaded while the
-                                               // worker ran gets no update.
+                                               // worker ran gets no update, nor does a cleared file.
                                                if (file.Document == null)
                                                   return;
-                                               if (FeedbackExplorerFile.CreateFeedbackExplorerRoot(file.LiveHelpServer).Equals(worker.Url))
+                                               if (mCurrentTargetFile != null && FeedbackExplorerFile.CreateFeedbackExplorerRoot(file.LiveHelpServer).Equals(worker.Url))
                                                   mCurrentTargetFile.ServerVersion = worker.Version;
                                             };
             worker.RunWorkerAsync();
