@@ -411,7 +411,7 @@ namespace TELTATRO.CatapultMdiFlareFullDependencyKit
             worker.RunWorkerCompleted += (d, e) =>
                                             {
                                                // A target file that has been unloaded while the
-                                               // worker ran gets no update, nor does a cleared file.
+                                               // worker ran gets no update, nor does a cleared feedback file.
                                                if (file.Document == null)
                                                   return;
                                                if (mCurrentTargetFile != null && FeedbackExplorerFile.CreateFeedbackExplorerRoot(file.LiveHelpServer).Equals(worker.Url))
