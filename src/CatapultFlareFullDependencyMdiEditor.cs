@@ -176,7 +176,7 @@ namespace TELTATRO.CatapultMdiFlareFullDependencyKit
          return base.OpenConvertedUrl(url);
       }
 
-      #region Onvervarte
+      #region Overrides
       public override void OnFileSystemChangedOutside(FileSystemEventArgs e)
       {
          if (Project == null)
