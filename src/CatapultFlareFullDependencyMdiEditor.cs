@@ -206,7 +206,7 @@ namespace TELTATRO.CatapultMdiFlareFullDependencyKit
          list.AddRange(Project.CollectScripts());
       }
 
-      public IUrl PickScript(IUrl current, object refw)
+      public IUrl PickScript(IUrl current, object owner)
       {
          if (Project == null) 
             return null;
@@ -235,7 +235,7 @@ namespace TELTATRO.CatapultMdiFlareFullDependencyKit
 
       #region IIFrameProvider Members
 
-      public IUrl PickIFrameSource(IUrl current, object refw)
+      public IUrl PickIFrameSource(IUrl current, object owner)
       {        
          if (Project == null)
             return null;
@@ -257,11 +257,11 @@ namespace TELTATRO.CatapultMdiFlareFullDependencyKit
 
       #region IMovieLinkProvider Members
 
-      public bool PickMovieLink(PropertyBag propertyBag, object refw)
+      public bool PickMovieLink(PropertyBag propertyBag, object owner)
       {
-         // refw must be a Control or this cast throws. Returning false leaves the property bag
+         // owner must be a Control or this cast throws. Returning false leaves the property bag
          // unchanged.
-         if (!MimicClient.TestIfMimicInstalled(((Control)refw)))
+         if (!MimicClient.TestIfMimicInstalled(((Control)owner)))
             return false;
 
          using (PropertiesDialog dlg = new PropertiesDialog())
@@ -280,7 +280,7 @@ namespace TELTATRO.CatapultMdiFlareFullDependencyKit
             dlg.AddPage(new MediaPositionDialogPage());
             dlg.AddPage(new BordersDialogPage());
             dlg.AddPage(new BackgroundDialogPage(null));
-            if (dlg.Run(refw as IWin32Window) != DialogResult.OK)
+            if (dlg.Run(owner as IWin32Window) != DialogResult.OK)
                return false;
             // The changes reach the caller's bag only after OK, because RunOperationOnAccept is
             // off.
@@ -292,11 +292,11 @@ namespace TELTATRO.CatapultMdiFlareFullDependencyKit
       #endregion
 
       #region IAudioClipProvider Members
-      public IUrl RecordAudioClip(IUrl currentLink, IUrl baseFolder, IUrl startFolder, PropertyBag props, object refw)
+      public IUrl RecordAudioClip(IUrl currentLink, IUrl baseFolder, IUrl startFolder, PropertyBag props, object owner)
       {
          // If the audio tool is missing or the user cancels, the current link comes back
          // unchanged, so the caller keeps what it had.
-         if (!EchoClient.TestIfEchoInstalled(((Control)refw)))
+         if (!EchoClient.TestIfEchoInstalled(((Control)owner)))
             return currentLink;
          using (LinkToEchoDialog dlg = new LinkToEchoDialog())
          {
@@ -307,7 +307,7 @@ namespace TELTATRO.CatapultMdiFlareFullDependencyKit
             {
                dlg.SourceUrl = currentLink;
             }
-            if (dlg.Run(refw as IWin32Window) == DialogResult.Cancel)
+            if (dlg.Run(owner as IWin32Window) == DialogResult.Cancel)
                return currentLink;
             IUrl url = dlg.GetSelectedUrl();
 
@@ -315,7 +315,7 @@ namespace TELTATRO.CatapultMdiFlareFullDependencyKit
 
             // A file picked from outside the project is copied into the project content, and the
             // caller gets back the URL of that copy.
-            url = new CopyToProjectController(this, Project).CopyToProjectContent(url, projUrl, refw);
+            url = new CopyToProjectController(this, Project).CopyToProjectContent(url, projUrl, owner);
             return url;
          }
       }
@@ -328,7 +328,7 @@ namespace TELTATRO.CatapultMdiFlareFullDependencyKit
 
       #region IToolbarItemProvider Members
 
-      public string ConfigureToolbar(string current, PropertyBag props, object refw)
+      public string ConfigureToolbar(string current, PropertyBag props, object owner)
       {
          // Toolbars belong to the default skin. Without a skin file the user is told and the value
          // stays as it was.
@@ -343,7 +343,7 @@ namespace TELTATRO.CatapultMdiFlareFullDependencyKit
          {
             dlg.SkinUrl = url;
             dlg.CurrentValue = current;
-            if (dlg.Run(refw as IWin32Window) == DialogResult.Cancel)
+            if (dlg.Run(owner as IWin32Window) == DialogResult.Cancel)
                return current;
             return dlg.CurrentValue;
          }

@@ -98,18 +98,18 @@ namespace TELTATRO.CommonInterfacesKit
    public interface IScriptProvider
    {
       void CollectScripts(UrlList list);
-      IUrl PickScript(IUrl current, object refw);
+      IUrl PickScript(IUrl current, object owner);
    }
 
-   public interface IIFrameProvider { IUrl PickIFrameSource(IUrl current, object refw); }
+   public interface IIFrameProvider { IUrl PickIFrameSource(IUrl current, object owner); }
 
-   public interface IMovieLinkProvider { bool PickMovieLink(PropertyBag propertyBag, object refw); }
+   public interface IMovieLinkProvider { bool PickMovieLink(PropertyBag propertyBag, object owner); }
 
    public interface IAudioClipProvider
    {
-      IUrl RecordAudioClip(IUrl currentLink, IUrl baseFolder, IUrl startFolder, PropertyBag props, object refw);
+      IUrl RecordAudioClip(IUrl currentLink, IUrl baseFolder, IUrl startFolder, PropertyBag props, object owner);
       void EditAudioClip(IUrl currentLink);
    }
 
-   public interface IToolbarItemProvider { string ConfigureToolbar(string current, PropertyBag props, object refw); }
+   public interface IToolbarItemProvider { string ConfigureToolbar(string current, PropertyBag props, object owner); }
 }
