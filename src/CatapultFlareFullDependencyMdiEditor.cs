@@ -261,7 +261,7 @@ namespace TELTATRO.CatapultMdiFlareFullDependencyKit
       {
          // owner must be a Control or this cast throws. Returning false leaves the property bag
          // unchanged.
-         if (!MimicClient.TestIfMimicInstalled(((Control)owner)))
+         if (!MimicClient.TestIfMimicInstalled((Control)owner))
             return false;
 
          using (PropertiesDialog dlg = new PropertiesDialog())
@@ -296,7 +296,7 @@ namespace TELTATRO.CatapultMdiFlareFullDependencyKit
       {
          // If the audio tool is missing or the user cancels, the current link comes back
          // unchanged, so the caller keeps what it had.
-         if (!EchoClient.TestIfEchoInstalled(((Control)owner)))
+         if (!EchoClient.TestIfEchoInstalled((Control)owner))
             return currentLink;
          using (LinkToEchoDialog dlg = new LinkToEchoDialog())
          {
@@ -315,8 +315,7 @@ namespace TELTATRO.CatapultMdiFlareFullDependencyKit
 
             // A file picked from outside the project is copied into the project content, and the
             // caller gets back the URL of that copy.
-            url = new CopyToProjectController(this, Project).CopyToProjectContent(url, projUrl, owner);
-            return url;
+            return new CopyToProjectController(this, Project).CopyToProjectContent(url, projUrl, owner);
          }
       }
 
@@ -403,10 +402,8 @@ namespace TELTATRO.CatapultMdiFlareFullDependencyKit
             // The fetch is async. A worker started for an earlier server can still finish after a
             // change, so the handler keeps its version only if the worker URL matches the file's
             // current server root.
-            LiveHelpOutputEncryptedId liveHelpOutputEncryptedId = new LiveHelpOutputEncryptedId(file.LiveHelpKey, null);
-            
             GetTargetPublicSettingsCustomBackgroundWorker worker = new GetTargetPublicSettingsCustomBackgroundWorker(ExecContext, 
-               FeedbackExplorerFile.CreateFeedbackExplorerRoot(file.LiveHelpServer), liveHelpOutputEncryptedId.Encoded);
+               FeedbackExplorerFile.CreateFeedbackExplorerRoot(file.LiveHelpServer), new LiveHelpOutputEncryptedId(file.LiveHelpKey, null).Encoded);
             
             worker.RunWorkerCompleted += (d, e) =>
                                             {
