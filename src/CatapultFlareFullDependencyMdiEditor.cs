@@ -444,7 +444,7 @@ namespace TELTATRO.CatapultMdiFlareFullDependencyKit
             mLastKey = null;
             FeedbackExplorerFile.CurrentTopic = null;
          }
-				FeedbackExplorerFile.CurrentFile = mCurrentTargetFile;
+         FeedbackExplorerFile.CurrentFile = mCurrentTargetFile;
       }
 
       protected bool OnViewOpenLiveHelpPaneCommand(CommandContext cc)
@@ -460,5 +460,5 @@ namespace TELTATRO.CatapultMdiFlareFullDependencyKit
 
          return true;
       }
-	}
+   }
 }
